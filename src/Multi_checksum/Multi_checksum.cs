@@ -56,19 +56,16 @@ namespace ConsoleChecksum
                     {
                         FileStream fs;
 
-                        // STEP 1
                         byte[] buffer = File.ReadAllBytes(path);
                         fs = new FileStream("CheckTemp.bin", FileMode.Create);
                         fs.Write(buffer, 384, buffer.Length - 384);
                         fs.Close();
 
-                        // STEP 2
                         BinaryWriter writer = new BinaryWriter(File.Open("CheckTemp.bin", FileMode.Open));
                         writer.BaseStream.Position = 8;
                         writer.Write(0);
                         writer.Close();
 
-                        // STEP 3
                         Crc32 crc32 = new Crc32();
                         String hash = String.Empty;
 
@@ -77,7 +74,6 @@ namespace ConsoleChecksum
 
                         int result = HexToDec(hash);
 
-                        // STEP 4
                         BinaryWriter writer2 = new BinaryWriter(File.Open(path, FileMode.Open));
                         writer2.BaseStream.Position = 392;
                         writer2.Write((int)result);
