@@ -76,7 +76,7 @@ namespace ConsoleChecksum
 
                         BinaryWriter writer2 = new BinaryWriter(File.Open(path, FileMode.Open));
                         writer2.BaseStream.Position = 392;
-                        writer2.Write((int)result);
+                        writer2.Write(result);
                         writer2.Close();
                         File.Delete("CheckTemp.bin");
                     }
