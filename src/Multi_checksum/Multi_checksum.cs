@@ -31,7 +31,7 @@ namespace ConsoleChecksum
                 for (var i = 1; i < lines+1; i++)
                 {
                     string path = "";
-                    float line = 0;
+                    int line = 0;
 
                     if (File.Exists("Checksum.txt"))
                     {
